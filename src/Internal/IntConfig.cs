@@ -2,6 +2,7 @@ using System.Runtime.Versioning;
 using Sharpunits.Serialization;
 using System.Diagnostics.CodeAnalysis;
 using Installer.Client.Core.Utilities;
+using Installer.Models;
 
 
 namespace Installer.Client.Core.Internal;

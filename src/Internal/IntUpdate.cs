@@ -1,0 +1,39 @@
+using Installer.Client.ApiClient;
+using Installer.Client.Core.Utilities;
+using Installer.Models;
+using Installer.Models.Responses;
+
+namespace Installer.Client.Core.Internal;
+/// <summary>
+/// Moves an installation from the version it has to another one.
+/// </summary>
+internal static class IntUpdate
+{
+    /// <summary>
+    /// The store is saved, under its lock, only when the files, the locals and the uninstall entry
+    /// are all in place.
+    /// </summary>
+    internal static async Task<bool> ExecuteUpdate(Installation inst, ProductVersionResponse installed, ProductVersionResponse target, IProgress<ProgressData> progress)
+    {
+        if (installed.ProductVersionId == target.ProductVersionId) return true;
+
+        var conn = WebApi.GetConnection();
+        var prodResult = await ApiProduct.GetProduct(inst.ProductId, conn);
+        if (prodResult.Code != ResultType.Success) return false;
+        var chanResult = await ApiChannel.GetChannel(inst.ChannelId, conn);
+        if (chanResult.Code != ResultType.Success) return false;
+
+        MetaData meta = new(prodResult.Value, target, chanResult.Value);
+        long? size = await IntInstall.LayFiles(inst, target, progress);
+        if (size == null) return false;
+
+        Windows.UpdateLocals(inst, meta);
+        RegUtil.WriteUninstallEntry(Windows.BuildWinReg(inst, meta, size.Value));
+        progress.Report(new("done", 100));
+
+        // Reloads under the lock so entries other processes saved meanwhile are kept.
+        if (!IntConfig.Load()) return false;
+        IntConfig.SetInstallation(inst);
+        return IntConfig.Save();
+    }
+}

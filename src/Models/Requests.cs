@@ -1,0 +1,10 @@
+namespace Installer.Models.Requests;
+
+internal class GetUpdateRequest
+{
+    public Guid ChannelId { get; set; }
+    public Guid CurrentVersionId { get; set; }
+    public bool FromUpdater { get; set; }
+    public string MachineId { get; set; } = "";
+    public bool Scheduled { get; set; }
+}
