@@ -35,6 +35,7 @@ public class ConfigTests
     public void LockOfAnotherProcessRefusesSaveAndLoad()
     {
         Add();
+        Assert.True(IntConfig.Save());
         using Process holder = Process.Start("flock", [ConfigFile + ".lock", "sleep", "30"]);
         try
         {
