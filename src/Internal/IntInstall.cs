@@ -2,7 +2,6 @@ using System.IO.Compression;
 using Installer.Client.ApiClient;
 using Installer.Client.Core.Utilities;
 using Installer.Models;
-using Installer.Models.Responses;
 
 namespace Installer.Client.Core.Internal;
 /// <summary>
@@ -40,28 +39,22 @@ internal static class IntInstall
     /// </summary>
     internal static async Task<bool> ExecuteInstall(Installation inst, MetaData meta, IProgress<ProgressData> progress)
     {
-        long? size = await LayFiles(inst, meta.Version, progress);
-        if (size == null)
-        {
-            IntConfig.RemoveInstallation(inst.InstallationId);
-            IntConfig.Save();
-            return false;
-        }
-        Windows.UpdateLocals(inst, meta);
-        RegUtil.WriteUninstallEntry(Windows.BuildWinReg(inst, meta, size.Value));
-        progress.Report(new("done", 100));
-        return IntConfig.Save();
+        if (await LayDown(inst, meta, progress))
+            return IntConfig.Save();
+        IntConfig.RemoveInstallation(inst.InstallationId);
+        IntConfig.Save();
+        return false;
     }
 
     /// <summary>
-    /// Replaces the installation folder's files with the version's; gives their size, or null when
-    /// they can't be downloaded.
+    /// Replaces the installation folder's files with the version's, then its shortcuts,
+    /// associations and uninstall entry; false when the files can't be downloaded.
     /// </summary>
-    internal static async Task<long?> LayFiles(Installation inst, ProductVersionResponse version, IProgress<ProgressData> progress)
+    internal static async Task<bool> LayDown(Installation inst, MetaData meta, IProgress<ProgressData> progress)
     {
         progress.Report(new("download", 0));
-        var files = await ApiVersion.DownloadFiles(version.ProductVersionId, WebApi.GetConnection());
-        if (files.Code != ResultType.Success) return null;
+        var files = await ApiVersion.DownloadFiles(meta.Version.ProductVersionId, WebApi.GetConnection());
+        if (files.Code != ResultType.Success) return false;
 
         progress.Report(new("unpack", 50));
         if (Sharpunits.IO.Directory.Exists(inst.Location))
@@ -69,6 +62,10 @@ internal static class IntInstall
         using ZipArchive zip = new(new MemoryStream(files.Value));
         // Combine gives the stored location in this platform's form.
         zip.ExtractToDirectory(Sharpunits.IO.Path.Combine(inst.Location, ""));
-        return zip.Entries.Sum(x => x.Length);
+
+        Windows.UpdateLocals(inst, meta);
+        RegUtil.WriteUninstallEntry(Windows.BuildWinReg(inst, meta, zip.Entries.Sum(x => x.Length)));
+        progress.Report(new("done", 100));
+        return true;
     }
 }

@@ -23,13 +23,7 @@ internal static class IntUpdate
         var chanResult = await ApiChannel.GetChannel(inst.ChannelId, conn);
         if (chanResult.Code != ResultType.Success) return false;
 
-        MetaData meta = new(prodResult.Value, target, chanResult.Value);
-        long? size = await IntInstall.LayFiles(inst, target, progress);
-        if (size == null) return false;
-
-        Windows.UpdateLocals(inst, meta);
-        RegUtil.WriteUninstallEntry(Windows.BuildWinReg(inst, meta, size.Value));
-        progress.Report(new("done", 100));
+        if (!await IntInstall.LayDown(inst, new(prodResult.Value, target, chanResult.Value), progress)) return false;
 
         // Reloads under the lock so entries other processes saved meanwhile are kept.
         if (!IntConfig.Load()) return false;
