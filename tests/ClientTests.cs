@@ -92,7 +92,7 @@ public class ClientTests : IClassFixture<Service>
         Assert.True(IntClient.IsInstalled());
         Assert.True(IntConfig.IsDefault(inst));
         Assert.Equal(Service.VersionId("1.0.0"), inst.VersionId);
-        Assert.Equal($"{IntClient.InstallerPath()} uninstall {inst.InstallationId}", Setup.RegValue(UninstallKey(inst), "UninstallString"));
+        Assert.Equal($"\"{IntClient.InstallerPath()}\" uninstall {inst.InstallationId}", Setup.RegValue(UninstallKey(inst), "UninstallString"));
         Assert.False(IntConfig.IsLocked());
     }
 

@@ -44,6 +44,6 @@ public class WindowsTests
         WindowsRegistration reg = Utilities.Windows.BuildWinReg(inst, Setup.Meta("3.1.4-rc.1", sideBySide: true), 4096);
 
         Assert.Equal("Demo 3.1.4", reg.DisplayName);
-        Assert.Equal($"{IntClient.InstallerPath()} uninstall {inst.InstallationId}", reg.UninstallString);
+        Assert.Equal($"\"{IntClient.InstallerPath()}\" uninstall {inst.InstallationId}", reg.UninstallString);
     }
 }

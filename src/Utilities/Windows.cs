@@ -215,7 +215,7 @@ internal static partial class Windows
             FullVersion = meta.Version.ProductVersionNumber,
             Version = version,
             InstallLocation = inst.Location,
-            UninstallString = $"{IntClient.InstallerPath()} uninstall {inst.InstallationId}",
+            UninstallString = $"\"{IntClient.InstallerPath()}\" uninstall {inst.InstallationId}",
             Publisher = "Oblero Systems"
         };
     }
