@@ -106,9 +106,7 @@ internal static class IntClient
         // Writes the new entry but keeps the config lock held through the install that follows.
         IntConfig.Save(false);
 
-        bool complete = await IntInstall.ExecuteInstall(inst, meta, progress);
-
-        return complete;
+        return await IntInstall.ExecuteInstall(inst, meta, progress);
     }
 
     #endregion
@@ -124,7 +122,6 @@ internal static class IntClient
 
         var prodResult = await ApiProduct.GetProduct(InstallerProductId, conn);
         if (prodResult.Code != ResultType.Success) return false;
-        ProductResponse prod = prodResult.Value;
 
         var updateResult = await ApiUpdate.CheckUpdate(new GetUpdateRequest()
         {
@@ -135,9 +132,8 @@ internal static class IntClient
             Scheduled = scheduled
         }, conn);
         if (updateResult.Code != ResultType.Success) return false;
-        GetUpdateResponse update = updateResult.Value;
 
-        return update.NewVersion;
+        return updateResult.Value.NewVersion;
     }
 
     internal static async Task<bool> Update(IProgress<ProgressData> progress)
@@ -164,8 +160,7 @@ internal static class IntClient
         inst.VersionId = vers.ProductVersionId;
         IntConfig.SetInstallation(inst);
 
-        bool complete = await IntUpdate.ExecuteUpdate(inst, curvers, vers, progress);
-        return complete;
+        return await IntUpdate.ExecuteUpdate(inst, curvers, vers, progress);
     }
     #endregion
     #region Uninstall
