@@ -24,7 +24,7 @@ internal static class Variables
         string output = inpt;
         // Lazy "+?" keeps "{a}\{b}" as two matches; a brace pair with nothing inside never matches
         // and stays as written.
-        var exprs = Regex.Matches(inpt, @"(\{(.+?)\})").Cast<Match>();
+        var exprs = Regex.Matches(inpt, @"(\{(.+?)\})");
         foreach(Match expr in exprs) {
             // Replace swaps every copy of the token, so a token that repeats is already gone by
             // its second match and that pass changes nothing.
@@ -86,9 +86,8 @@ internal static class Variables
         case "vers_short_number":
             return result?.ToStableString() ?? "";
         case "vers_major":
-            // The ?? never applies because an interpolated string is never null; a null result
-            // gives "" through the interpolation.
-            return $"{result?.Major}" ?? "";
+            // A null result gives "" through the interpolation.
+            return $"{result?.Major}";
         case "vers_id":
             return meta.Version.ProductVersionId.ToString();
         case "prod_name":
